@@ -109,4 +109,12 @@ namespace SOLNOTEC.BaseClass
                 $", Wet: {isWet}";
         }
     }
+
+    public class SOLNOTECWeatherAlert
+    {
+    }
+
+    public enum SOLNOTECWeatherSensorKind
+    {
+    }
 }

@@ -46,6 +46,11 @@ namespace SOLNOTEC.Devices
         private void setfilter(string value) { _Filter = value; }
 
         /// <summary>
+        /// Base address of the REST service the forecasts are read from.
+        /// </summary>
+        public string BaseUrl { get; set; } = cBaseUrl;
+
+        /// <summary>
         /// Returns a copy taken under the lock so callers can enumerate while the UDP thread adds
         /// stations; the station objects themselves are shared, not copied.
         /// </summary>
@@ -387,7 +392,7 @@ namespace SOLNOTEC.Devices
             dHttp = new JsonHttpClient(false, true);
             dHttp.onConsole = onConsole;
             dHttp.onException = onException;
-            dHttp.Link(cBaseUrl, 0);
+            dHttp.Link(BaseUrl, 0);
 
             //  Create the polling entity for forecasts
             dPollingForecast = new SOLNOTECPolling();
