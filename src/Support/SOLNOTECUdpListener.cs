@@ -61,7 +61,10 @@ namespace SOLNOTEC.Support
                 try {
                     IPEndPoint endpoint = null;
                     byte[] data = client.Receive(ref endpoint);
-                    onDataString?.Invoke(endpoint, Encoding.UTF8.GetString(data));
+                    //  Closing the socket wakes Receive with nothing; that is no datagram
+                    if(client == _Client) {
+                        onDataString?.Invoke(endpoint, Encoding.UTF8.GetString(data));
+                    }
                 } catch (Exception ex) {
                     if(client == _Client) {
                         onException?.Invoke($"UdpListener.receive({_Port})", ex);
