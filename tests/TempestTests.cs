@@ -43,7 +43,7 @@ namespace SOLNOTEC.Tests
         }
 
         [Fact]
-        public void StrikeRapidWindAndHubStatusUpdateTheStation()
+        public void StrikeRainStartAndHubStatusUpdateTheStation()
         {
             Assert.True(tempest.Link());
             Send(cSample.Replace("0.05,1,0,0", "0,1,0,0"));
@@ -58,12 +58,16 @@ namespace SOLNOTEC.Tests
             WaitFor("add ST-00000777");
 
             TempestStation station = Station();
-            Assert.Equal(5, Events.Count);
+            Assert.Equal(4, Events.Count);
             Assert.Equal(1, station.lightningCount);
             Assert.Equal(27, station.lightningDistance);
             Assert.True(DateTime.Now - station.lightningTime < TimeSpan.FromMinutes(1));
-            Assert.True(station.isRaining);
+            Assert.False(station.isRaining);
             Assert.Equal(2.61, station.batteryVolts);
+
+            Send(Datagram("ST-00000512", "evt_precip", ",\"evt\":[1493322445]"));
+            WaitFor("update ST-00000512", 3);
+            Assert.True(station.isRaining);
         }
 
         [Fact]

@@ -192,7 +192,7 @@ namespace SOLNOTEC.Devices
                         case "obs_st":
                             isUpdated = parseTempestObs(station, message);
                             break;
-                        case "rapid_wind":
+                        case "evt_precip":
                             isUpdated = parseTempestRapid(station, message);
                             break;
                         case "evt_strike":
