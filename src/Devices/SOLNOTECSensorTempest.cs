@@ -193,7 +193,7 @@ namespace SOLNOTEC.Devices
                             isUpdated = parseTempestObs(station, message);
                             break;
                         case "evt_precip":
-                            isUpdated = parseTempestRapid(station, message);
+                            isUpdated = parseTempestPrecip(station, message);
                             break;
                         case "evt_strike":
                             isUpdated = parseTempestStrike(station, message);
@@ -317,7 +317,7 @@ namespace SOLNOTEC.Devices
             return true;
         }
 
-        private bool parseTempestRapid(TempestStation station, DeviceObservation message)
+        private bool parseTempestPrecip(TempestStation station, DeviceObservation message)
         {
             onConsole?.Invoke($"    rain start for {station.SerialNumber}");
             // Treated as the start of rain, which the offline poll clears after the quiet period.
