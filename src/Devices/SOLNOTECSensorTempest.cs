@@ -419,9 +419,9 @@ namespace SOLNOTEC.Devices
                     return;
                 }
 
-                //  Poll one hub at a time
-                foreach(long hubId in Stations.Values.Where(station => (station.StationId != 0)).Select(station => station.StationId).Distinct().ToList()) {
-                    WeatherResponse portJson = dHttp.getJSON<WeatherResponse>($"better_forecast?station_id={hubId}&token={Uri.EscapeDataString(Token)}" + "&units_pressure=kpa&units_temp=c&units_wind=mph&units_precip=mm", 3);
+                //  Poll one station at a time
+                foreach(long stationId in Stations.Values.Where(station => (station.StationId != 0)).Select(station => station.StationId).Distinct().ToList()) {
+                    WeatherResponse portJson = dHttp.getJSON<WeatherResponse>($"better_forecast?station_id={stationId}&token={Uri.EscapeDataString(Token)}" + "&units_pressure=kpa&units_temp=c&units_wind=mph&units_precip=mm", 3);
                     // Any failed request stops the round and marks the poll failed, leaving later
                     // stations with their earlier forecast.
                     if(!onReadresponse("readForecast()") || portJson == null) {
@@ -429,7 +429,7 @@ namespace SOLNOTEC.Devices
                         return;
                     }
 
-                    onUpdateForecast(hubId, portJson);
+                    onUpdateForecast(stationId, portJson);
                 }
 
                 dPollingForecast?.Succeeded();
@@ -493,9 +493,9 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke($"    {station.SerialNumber} is station id {station.StationId}, '{station.StationName}'");
         }
 
-        private void onUpdateForecast(long hubId, WeatherResponse portJson)
+        private void onUpdateForecast(long stationId, WeatherResponse portJson)
         {
-            onConsole?.Invoke($"Tempest.onUpdateForecast(station={hubId}, cur={portJson.CurrentConditions?.Conditions}, fc={portJson.Forecast?.Daily?.Count})");
+            onConsole?.Invoke($"Tempest.onUpdateForecast(station={stationId}, cur={portJson.CurrentConditions?.Conditions}, fc={portJson.Forecast?.Daily?.Count})");
             // Keeps at most five days; a reply without daily data gives an empty list, still
             // setting hasForecast.
             List<SOLNOTECWeatherForecast> forecast = (portJson.Forecast?.Daily ?? new List<DailyForecast>()).Take(cForecastDays).Select(day => new SOLNOTECWeatherForecast() {
@@ -508,7 +508,7 @@ namespace SOLNOTEC.Devices
             }).ToList();
 
             //  Update station device(s)
-            foreach(TempestStation station in Stations.Values.Where(station => (station.StationId == hubId))) {
+            foreach(TempestStation station in Stations.Values.Where(station => (station.StationId == stationId))) {
                 lock (_Lock) {
                     station.hasForecast = true;
                     station.conditions = portJson.CurrentConditions?.Conditions ?? string.Empty;
@@ -596,10 +596,10 @@ namespace SOLNOTEC.Devices
         internal void SetHubSerial(string value) { _HubSerial = value; }
 
         //  From HTTP poller
-        public long StationId { get { return _HubId; } }
-        internal void SetStationId(long value) { _HubId = value; }
-        public string StationName { get { return _HubName; } }
-        internal void SetStationName(string value) { _HubName = value; }
+        public long StationId { get { return _StationId; } }
+        internal void SetStationId(long value) { _StationId = value; }
+        public string StationName { get { return _StationName; } }
+        internal void SetStationName(string value) { _StationName = value; }
 
         //  Interface
         internal DateTime lastRainTime = DateTime.MinValue;
@@ -609,9 +609,9 @@ namespace SOLNOTEC.Devices
         internal DateTime rainDay = DateTime.MinValue;
 
         //  Data
-        private long _HubId = 0;
+        private long _StationId = 0;
         private string _HubSerial = string.Empty;
-        private string _HubName = string.Empty;
+        private string _StationName = string.Empty;
 
 
     }
