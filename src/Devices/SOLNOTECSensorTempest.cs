@@ -421,15 +421,15 @@ namespace SOLNOTEC.Devices
 
                 //  Poll one station at a time
                 foreach(long stationId in Stations.Values.Where(station => (station.StationId != 0)).Select(station => station.StationId).Distinct().ToList()) {
-                    WeatherResponse portJson = dHttp.getJSON<WeatherResponse>($"better_forecast?station_id={stationId}&token={Uri.EscapeDataString(Token)}" + "&units_pressure=kpa&units_temp=c&units_wind=mph&units_precip=mm", 3);
+                    WeatherResponse weather = dHttp.getJSON<WeatherResponse>($"better_forecast?station_id={stationId}&token={Uri.EscapeDataString(Token)}" + "&units_pressure=kpa&units_temp=c&units_wind=mph&units_precip=mm", 3);
                     // Any failed request stops the round and marks the poll failed, leaving later
                     // stations with their earlier forecast.
-                    if(!onReadresponse("readForecast()") || portJson == null) {
+                    if(!onReadresponse("readForecast()") || weather == null) {
                         dPollingForecast?.Failed();
                         return;
                     }
 
-                    onUpdateForecast(stationId, portJson);
+                    onUpdateForecast(stationId, weather);
                 }
 
                 dPollingForecast?.Succeeded();
@@ -442,15 +442,15 @@ namespace SOLNOTEC.Devices
         private bool getDevices()
         {
             onConsole?.Invoke("Tempest.getDevices()");
-            StationList portJson = dHttp.getJSON<StationList>($"stations?token={Uri.EscapeDataString(Token)}", 3);
-            if(!onReadresponse("getDevices()") || portJson?.Stations == null) {
+            StationList stationList = dHttp.getJSON<StationList>($"stations?token={Uri.EscapeDataString(Token)}", 3);
+            if(!onReadresponse("getDevices()") || stationList?.Stations == null) {
                 return false;
             }
 
             //  Assign latest parameters
             lock (_Lock) {
                 _idMap.Clear();
-                foreach(Station rawStation in portJson.Stations) {
+                foreach(Station rawStation in stationList.Stations) {
                     foreach(Device device in rawStation.Devices ?? new List<Device>()) {
                         if(String.IsNullOrEmpty(device.SerialNumber)) {
                             continue;
@@ -466,7 +466,7 @@ namespace SOLNOTEC.Devices
                 }
             }
 
-            onConsole?.Invoke($"Tempest.getDevices() {portJson.Stations.Count} stations, {_idMap.Count} devices");
+            onConsole?.Invoke($"Tempest.getDevices() {stationList.Stations.Count} stations, {_idMap.Count} devices");
             return true;
             
         }
@@ -493,12 +493,12 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke($"    {station.SerialNumber} is station id {station.StationId}, '{station.StationName}'");
         }
 
-        private void onUpdateForecast(long stationId, WeatherResponse portJson)
+        private void onUpdateForecast(long stationId, WeatherResponse weather)
         {
-            onConsole?.Invoke($"Tempest.onUpdateForecast(station={stationId}, cur={portJson.CurrentConditions?.Conditions}, fc={portJson.Forecast?.Daily?.Count})");
+            onConsole?.Invoke($"Tempest.onUpdateForecast(station={stationId}, cur={weather.CurrentConditions?.Conditions}, fc={weather.Forecast?.Daily?.Count})");
             // Keeps at most five days; a reply without daily data gives an empty list, still
             // setting hasForecast.
-            List<SOLNOTECWeatherForecast> forecast = (portJson.Forecast?.Daily ?? new List<DailyForecast>()).Take(cForecastDays).Select(day => new SOLNOTECWeatherForecast() {
+            List<SOLNOTECWeatherForecast> forecast = (weather.Forecast?.Daily ?? new List<DailyForecast>()).Take(cForecastDays).Select(day => new SOLNOTECWeatherForecast() {
                 date = day.DayStartLocal,
                 conditions = day.Conditions,
                 icon = day.Icon,
@@ -511,7 +511,7 @@ namespace SOLNOTEC.Devices
             foreach(TempestStation station in Stations.Values.Where(station => (station.StationId == stationId))) {
                 lock (_Lock) {
                     station.hasForecast = true;
-                    station.conditions = portJson.CurrentConditions?.Conditions ?? string.Empty;
+                    station.conditions = weather.CurrentConditions?.Conditions ?? string.Empty;
                     // All stations with this id share the same list instance.
                     station.forecast = forecast;
                 }
