@@ -249,7 +249,7 @@ namespace SOLNOTEC.Devices
                 station.Address = endpoint?.Address?.ToString() ?? string.Empty;
 
                 // A message without a hub serial keeps the previous one.
-                station.SetHubSerial((message.HubSerialNumber) ?? (station.HubSerial));
+                station.SetHubSerial(message.HubSerialNumber ?? station.HubSerial);
 
                 if(!String.IsNullOrEmpty(message.FirmwareRevision)) {
                     station.FirmwareVersion = message.FirmwareRevision;
@@ -271,8 +271,7 @@ namespace SOLNOTEC.Devices
         private bool parseTempestObs(TempestStation station, DeviceObservation message)
         {
             //  "obs": [[1688313147,0.04,0.13,0.31,185,2,998.9,32.72,44,12342,3.6,0,0,0,0,0,2.846,1]]
-            List<List<double?>> listObs = message.Observations;
-            List<double?> obs = listObs?.LastOrDefault();
+            List<double?> obs = message.Observations?.LastOrDefault();
             onConsole?.Invoke($"    obs for {station.SerialNumber}: {(obs == null ? "none" : string.Join(", ", obs))}");
             // Index 16 (battery) is the last one read, so fewer than 17 values means the message
             // is skipped and not counted as an update.
@@ -370,8 +369,7 @@ namespace SOLNOTEC.Devices
 
                     //  Check rain-quiet timeout for lack of rain_stop messages
                     if(station.isRaining) {
-                        TimeSpan span = now - station.lastRainTime;
-                        if(span.TotalMinutes >= cRainQuiet) {
+                        if((now - station.lastRainTime).TotalMinutes >= cRainQuiet) {
                             station.isRaining = false;
                             isUpdated = true;
                         }
