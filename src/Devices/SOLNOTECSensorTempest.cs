@@ -520,13 +520,13 @@ namespace SOLNOTEC.Devices
         private bool onReadresponse(string activity)
         {
             onConsole?.Invoke($"Tempest.onReadresponse({activity}) status {dHttp?.Response?.StatusCode}");
-            System.Net.HttpStatusCode? code = dHttp?.Response?.StatusCode;
+            HttpStatusCode? code = dHttp?.Response?.StatusCode;
             // No response gives a null code, read as 0 and reported through onError.
             switch(code.GetValueOrDefault()) {
-                case System.Net.HttpStatusCode.OK:
+                case HttpStatusCode.OK:
                     return true;
-                case System.Net.HttpStatusCode.Forbidden:
-                case System.Net.HttpStatusCode.Unauthorized:
+                case HttpStatusCode.Forbidden:
+                case HttpStatusCode.Unauthorized:
                     // 401 and 403 go to onInvalidToken instead of onError so a bad token can be
                     // handled apart from other faults.
                     onInvalidToken?.Invoke();

@@ -24,14 +24,14 @@ namespace SOLNOTEC.SDK.Device
         /// <summary>
         /// Empty when the list is null or not an interlock list, so callers never see null.
         /// </summary>
-        public string Current => (_list as SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIListInterlock)?.Current ?? string.Empty;
+        public string Current => (_list as CPLLCSDKExtensionUIListInterlock)?.Current ?? string.Empty;
         /// <summary>
         /// Does nothing beyond logging if the list is not an interlock list.
         /// </summary>
         public void setMode(string mode)
         {
             onConsole?.Invoke($"CPLLCSDKDeviceButtonListExtension({aop().Name}) - setMode: {mode}");
-            (_list as SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIListInterlock)?.setMode(mode);
+            (_list as CPLLCSDKExtensionUIListInterlock)?.setMode(mode);
         }
     }
 }
