@@ -335,7 +335,7 @@ namespace SOLNOTEC.Devices
             station.lightningDistance = (long)Math.Round(getValue(evt, 1));
             // Count keeps rising for the life of the station object; nothing here resets it.
             station.lightningCount++;
-            station.lightningTime = DateTime.Now;       //  Record time instead of parsing the [2] value 
+            station.lightningTime = DateTime.Now;       //  Record time instead of parsing the [0] value 
 
             return true;
         }

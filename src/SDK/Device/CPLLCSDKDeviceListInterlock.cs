@@ -12,8 +12,7 @@ namespace SOLNOTEC.SDK.Device
         {
         }
         /// <summary>
-        /// Builds the interlocked variant in place of the base list; the 100 passed here is not
-        /// explained by the shown code.
+        /// Builds the interlocked variant in place of the base list.
         /// </summary>
         protected override CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
