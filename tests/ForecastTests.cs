@@ -21,7 +21,7 @@ namespace SOLNOTEC.Tests
                 stubs = Path.GetDirectoryName(stubs);
             }
             stubs = Path.Combine(stubs, "stubs");
-            _Process = Process.Start(new ProcessStartInfo("python3", $"tempest_rest.py 0 secret tempest_rest.json") { WorkingDirectory = stubs, RedirectStandardOutput = true });
+            _Process = Process.Start(new ProcessStartInfo("python3", "tempest_rest.py 0 secret tempest_rest.json") { WorkingDirectory = stubs, RedirectStandardOutput = true });
             Url = $"http://{_Process.StandardOutput.ReadLine().Split(' ').Last()}/";
         }
 
